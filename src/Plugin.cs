@@ -123,8 +123,8 @@ public sealed class Plugin : BaseUnityPlugin
   {
     try
     {
-      // PatchAll on one type installs only that class's patches.
-      harmony.PatchAll(patches);
+      // A class processor on one type installs only that class's patches.
+      harmony.CreateClassProcessor(patches).Patch();
       return true;
     }
     catch (Exception e)
