@@ -383,7 +383,7 @@ public class MessageHud : MonoBehaviour
 {
   public static MessageHud instance;
 
-  public enum MessageType { TopLeft, Center }
+  public enum MessageType { Center }
 
   private void Awake() => instance = this;
 

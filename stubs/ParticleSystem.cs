@@ -4,7 +4,7 @@
 // e.rateOverTimeMultiplier *= 2;` changes ps.
 namespace UnityEngine
 {
-  public enum ParticleSystemShapeType { Sphere, Box, Cone, ConeVolume, Mesh, MeshRenderer }
+  public enum ParticleSystemShapeType { Sphere, Box, Cone, ConeVolume, MeshRenderer }
 
   public enum ParticleSystemMeshShapeType { Vertex, Edge, Triangle }
 

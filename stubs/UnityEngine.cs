@@ -329,19 +329,16 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-  public struct Scene
-  {
-    public string name { get; internal set; }
-  }
+  public struct Scene { }
 
-  public enum LoadSceneMode { Single, Additive }
+  public enum LoadSceneMode { Single }
 
   public static class SceneManager
   {
     public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
     public static void LoadScene(string sceneName) =>
-        sceneLoaded?.Invoke(new Scene { name = sceneName }, LoadSceneMode.Single);
+        sceneLoaded?.Invoke(new Scene(), LoadSceneMode.Single);
   }
 }
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using DeepNorthStaffVisuals;
 using Xunit;
 
 // Each job as a player meets it: the example run with actions on its standard input, in a folder
@@ -9,7 +10,7 @@ using Xunit;
 public class JobTests
 {
   private static string ConfigPath(string folder) =>
-      Path.Combine(folder, "BepInEx", "config", "lanbevan.deepnorthstaffvisuals.cfg");
+      Path.Combine(folder, "BepInEx", "config", Plugin.Guid + ".cfg");
 
   private static string Run(params string[] actions)
   {
@@ -54,7 +55,7 @@ public class JobTests
   {
     var folder = Directory.CreateTempSubdirectory().FullName;
     var output = RunIn(folder, "", "equip StaffOrbofAhri");
-    Assert.Contains("[Info   :DeepNorthStaffVisuals] DeepNorthStaffVisuals loaded (v1.0.1)\n", output);
+    Assert.Contains($"[Info   :{Plugin.Name}] {Plugin.Name} loaded (v{Plugin.PluginVersion})\n", output);
     Assert.Contains("hint: Change look [L]", output);
     Assert.Contains("Change look key = L\n", File.ReadAllText(ConfigPath(folder)));
 
@@ -76,7 +77,7 @@ public class JobTests
   {
     var folder = Directory.CreateTempSubdirectory().FullName;
     var output = RunIn(folder, "-batchmode", "equip StaffOrbofAhri", "press L");
-    Assert.Contains("DeepNorthStaffVisuals loaded (v1.0.1): dedicated server, nothing to do", output);
+    Assert.Contains($"{Plugin.Name} loaded (v{Plugin.PluginVersion}): dedicated server, nothing to do", output);
     Assert.DoesNotContain("Change look", output);
     Assert.Empty(Messages(output));
     Assert.False(File.Exists(ConfigPath(folder)));
