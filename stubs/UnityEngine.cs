@@ -166,17 +166,27 @@ namespace UnityEngine
 
     public void SetParent(Transform newParent, bool worldPositionStays)
     {
+      if (!worldPositionStays)
+      {
+        MoveUnder(newParent);
+        return;
+      }
+      // the world placement is read only when it is to be kept
       var world = localToWorldMatrix;
       var worldRotation = rotation;
-      parent?.m_children.Remove(this);
-      parent = newParent;
-      newParent?.m_children.Add(this);
-      if (!worldPositionStays) return;
+      MoveUnder(newParent);
       rotation = worldRotation;
       position = world.MultiplyPoint3x4(Vector3.zero);
       // the scale that keeps each axis as long in the world as before
       var rest = (newParent is null ? Matrix4x4.identity : newParent.worldToLocalMatrix) * world;
       localScale = new Vector3(rest.GetColumn(0).magnitude, rest.GetColumn(1).magnitude, rest.GetColumn(2).magnitude);
+    }
+
+    private void MoveUnder(Transform newParent)
+    {
+      parent?.m_children.Remove(this);
+      parent = newParent;
+      newParent?.m_children.Add(this);
     }
 
     public Vector3 position
