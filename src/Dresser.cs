@@ -117,7 +117,7 @@ namespace DeepNorthStaffVisuals
       {
         // Slots that are empty or do not map to a model default to Plain, which removes any
         // earlier copies.
-        for (var i = 0; i < stand.ByModel.Length; i++) stand.ByModel[i] = "Plain";
+        for (var i = 0; i < stand.ByModel.Length; i++) stand.ByModel[i] = Looks.Plain;
         var slots = stand.Stand.m_slots;
         for (var slot = 0; slot < slots.Count; slot++)
         {
@@ -198,9 +198,9 @@ namespace DeepNorthStaffVisuals
       var item = StaffOnShow();
       if (item == null) return;
       // Only looks that have a donor weapon are offered by the step.
-      var note = Looks.StepNote(item.m_customData, EffectKit.IsAvailable);
+      var look = Looks.StepNote(item.m_customData, EffectKit.IsAvailable);
       if (MessageHud.instance != null)
-        MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, note);
+        MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, look);
     }
 
     internal static void Reset()
@@ -242,7 +242,7 @@ namespace DeepNorthStaffVisuals
       // a changed look replaces the earlier copies
       foreach (Transform child in model)
         if (child.name == EffectKit.Container) UnityEngine.Object.Destroy(child.gameObject);
-      if (look == "Plain") return;
+      if (look == Looks.Plain) return;
 
       var kind = EffectKit.LookKind(prefab);
       if (kind == Kind.None) return;
