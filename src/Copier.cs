@@ -36,9 +36,9 @@ namespace DeepNorthStaffVisuals
       {
         // Each position is taken into the donor model's frame, mapped through the fit into the
         // weapon's frame, and then placed in the world through the container.
-        var fromPole = toDonor.MultiplyPoint3x4(donorParts[i].position);
+        var donorPoint = toDonor.MultiplyPoint3x4(donorParts[i].position);
         copyParts[i].position = container.TransformPoint(
-            ToUnity(fit.Point(new V3(fromPole.x, fromPole.y, fromPole.z))));
+            ToUnity(fit.Point(new V3(donorPoint.x, donorPoint.y, donorPoint.z))));
         // The donor rotation has the donor model's rotation removed, then it is turned by the
         // fitted aim and by the container. A part that lines up with the donor's forward axis ends
         // up along the fitted forward axis.
@@ -48,31 +48,31 @@ namespace DeepNorthStaffVisuals
       // Emitters that follow the weapon emit from its surface, the others are stretched.
       // Emitters that spread along the weapon keep the donor's rate, scaled by ringRate, live
       // ringLife times as long and are then laid out as rings; all others get rateBoost.
-      var followed = new List<ParticleSystem>();
-      var weaponParts = part.GetComponentsInChildren<ParticleSystem>(true);
+      var rings = new List<ParticleSystem>();
+      var donorFx = part.GetComponentsInChildren<ParticleSystem>(true);
       var copyFx = copy.GetComponentsInChildren<ParticleSystem>(true);
       // Particle systems are paired by index, in the same order as the transforms.
-      for (var i = 0; i < weaponParts.Length && i < copyFx.Length; i++)
+      for (var i = 0; i < donorFx.Length && i < copyFx.Length; i++)
       {
-        var name = weaponParts[i].gameObject.name;
+        var name = donorFx[i].gameObject.name;
         if (surface != null && Looks.FollowsWeapon(name)) Trace(copyFx[i], surface, fit);
-        else Stretch(copyFx[i], fromDonor * weaponParts[i].transform.rotation, fit);
+        else Stretch(copyFx[i], fromDonor * donorFx[i].transform.rotation, fit);
         var emission = copyFx[i].emission;
         if (Looks.SpreadsAlongWeapon(name))
         {
           // Spread emitters go back to the donor's own rate, because Trace or Stretch has just
           // changed it. Only ringRate applies to them, never rateBoost.
-          emission.rateOverTimeMultiplier = weaponParts[i].emission.rateOverTimeMultiplier;
+          emission.rateOverTimeMultiplier = donorFx[i].emission.rateOverTimeMultiplier;
           Scale(copyFx[i], ringRate);
           var main = copyFx[i].main;
           main.startLifetime = Times(main.startLifetime, ringLife);
-          followed.Add(copyFx[i]);
+          rings.Add(copyFx[i]);
         }
         else emission.rateOverTimeMultiplier *= (float)rateBoost;
       }
       // Rings are laid out after the loop. Spread clones the ring, and cloning during the loop
       // would put new systems out of step with the paired arrays.
-      foreach (var ring in followed) Spread(ring, container, fit);
+      foreach (var ring in rings) Spread(ring, container, fit);
     }
 
     // Places one copy of the ring at each fraction along the weapon's length; a leaning cone
