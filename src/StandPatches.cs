@@ -14,14 +14,14 @@ internal static class StandPatches
   /// unpatched.
   /// </summary>
   private static AccessTools.FieldRef<ItemStand, GameObject> s_model;
-  private static AccessTools.FieldRef<ItemStand, int> s_modelItem;
+  private static AccessTools.FieldRef<ItemStand, int> s_modelHash;
   private static AccessTools.FieldRef<ItemStand, ZNetView> s_nview;
 
   private static bool Prepare()
   {
     // Prepare returning true lets Harmony install the patches; a missing field throws before that.
     s_model = AccessTools.FieldRefAccess<ItemStand, GameObject>("m_visualItem");
-    s_modelItem = AccessTools.FieldRefAccess<ItemStand, int>("m_visualHash");
+    s_modelHash = AccessTools.FieldRefAccess<ItemStand, int>("m_visualHash");
     s_nview = AccessTools.FieldRefAccess<ItemStand, ZNetView>("m_nview");
     return true;
   }
@@ -65,24 +65,24 @@ internal static class StandPatches
       return;
 
     /* The shown item's prefab, by the hash the stand keeps. */
-    var prefab = ObjectDB.instance.GetItemPrefab(s_modelItem(stand));
+    var prefab = ObjectDB.instance.GetItemPrefab(s_modelHash(stand));
     // Only items with a look kind get one; other items on stands are left alone.
     if (EffectKit.LookKind(prefab) == Kind.None)
       return;
 
     /* A cached look, refreshed whenever the ZDO's data revision moves, so
        the note isn't read again on every hook. */
-    var read = s_looks.GetOrCreateValue(stand);
+    var cached = s_looks.GetOrCreateValue(stand);
     // DataRevision changes on any ZDO write, so a new look note shows up on the next hook.
-    if (!read.Read || read.Revision != zdo.DataRevision)
+    if (!cached.Read || cached.Revision != zdo.DataRevision)
     {
       // -1 is passed through to NotesOf as it stands.
-      read.Look = Looks.FromNote(Dresser.NotesOf(zdo, -1));
-      read.Read = true;
-      read.Revision = zdo.DataRevision;
+      cached.Look = Looks.FromNote(Dresser.NotesOf(zdo, -1));
+      cached.Read = true;
+      cached.Revision = zdo.DataRevision;
     }
     // Runs on every hook even with a cached look; Wear must be repeatable.
-    Dresser.Wear(visual, prefab, read.Look);
+    Dresser.Wear(visual, prefab, cached.Look);
   }
 
   /// <summary>
@@ -98,5 +98,5 @@ internal static class StandPatches
   /// <summary>
   /// Weakly keyed, so destroyed stands don't keep entries; Reset drops everything on a scene load.
   /// </summary>
-  private static System.Runtime.CompilerServices.ConditionalWeakTable<ItemStand, StandLook> s_looks = new();
+  private static ConditionalWeakTable<ItemStand, StandLook> s_looks = new();
 }
