@@ -23,7 +23,7 @@ internal static class GroundPatches
     }
     catch (Exception e)
     {
-      Plugin.ErrorOnce("ground", $"Couldn't show the look on a dropped staff " +
+      Plugin.ErrorOnce("ground", "Couldn't show the look on a dropped staff " +
                        $"(it stays plain): {e}");
     }
   }
@@ -35,8 +35,7 @@ internal static class GroundPatches
     var item = drop.m_itemData;
     if (item == null || EffectKit.LookKind(item.m_dropPrefab) == Kind.None)
       return;
-    var note = item.m_customData;
-    var look = Looks.FromNote(note);
+    var look = Looks.FromNote(item.m_customData);
     // A plain staff needs nothing, since its own effects are already there.
     if (look == Looks.Plain)
       return;

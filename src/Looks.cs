@@ -85,7 +85,6 @@ internal static class Looks
      remaining kinds in declaration order. */
   public static List<string> DonorsFor(string look, Kind kind)
   {
-    // An unknown or null look gets an empty list.
     var names = new List<string>();
     // An unknown or null look yields an empty list, never null.
     if (look == null || !s_donors.TryGetValue(look, out var donors))

@@ -70,7 +70,7 @@ public sealed class Plugin : BaseUnityPlugin
     }
     catch (Exception e)
     {
-      Log.LogError($"Looks are off: the game's input check wasn't found " +
+      Log.LogError("Looks are off: the game's input check wasn't found " +
                    $"(a game update?): {e}");
       return;
     }
