@@ -18,6 +18,6 @@ internal sealed class Fix
   /// </summary>
   public double Across { get; set; }
 
-  /* The kind the donor is measured as. */
+  /* The kind whose donor is used in place of the weapon's own. */
   public Kind DonorKind { get; set; }
 }
